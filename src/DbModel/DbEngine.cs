@@ -10,6 +10,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Configuration;
 using System.Data;
 using System.Data.Odbc;
 using System.IO;
@@ -81,10 +82,16 @@ namespace CladrBrowser.DbModel
 
         /// <summary>
         /// The locks must exist before any loader runs. _regions starts as an empty list, not null,
-        /// so LoadRegions decides whether it has cached data by Count.
+        /// so LoadRegions decides whether it has cached data by Count. The tables lie in the folder
+        /// that the DbfPath setting names, relative to the program's folder.
         /// </summary>
         static DbEngine()
         {
+            DbfPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["DbfPath"]);
+            PathToSOCRBASE = Path.Combine(DbfPath, "SOCRBASE.DBF");
+            PathToKLADR = Path.Combine(DbfPath, "KLADR.DBF");
+            PathToSTREET = Path.Combine(DbfPath, "STREET.DBF");
+            PathToDOMA = Path.Combine(DbfPath, "DOMA.DBF");
             _sokrSync = new object();
             _regSync = new object();
             _regions = new List<Region>();
@@ -338,7 +345,7 @@ namespace CladrBrowser.DbModel
                     var tbl = new DataTable();
                     tbl.Load(cmd.ExecuteReader());
 
-                    return tbl.Rows.OfType<DataRow>().Select(r => new Town(r, 0)).Where(r => r.Actual).ToList();
+                    return _allTownsAndCities = tbl.Rows.OfType<DataRow>().Select(r => new Town(r, 0)).Where(r => r.Actual).ToList();
                 }
             }
         }

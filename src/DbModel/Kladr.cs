@@ -11,7 +11,7 @@ namespace CladrBrowser.DbModel
         where TOwn : IEntity
         where TChild : IEntity
     {
-        protected Kladr(DataRow src, int level, TOwn owner) : base(src, level, owner)
+        protected Kladr(DataRow src, int level, TOwn owner = default(TOwn)) : base(src, level, owner)
         {
         }
 

@@ -2,7 +2,7 @@
  * A district of a region at level 2, whose children are towns; a stub raion instead shares its
  * region's Objects list. LoadTowns fills the list through DbEngine and raises OnTownsLoaded once
  * the towns are there. LoadRegion can attach the owning region from DbEngine.Regions after those
- * are loaded.
+ * are loaded. IsRegionsChild is set when Town.LoadRegion wraps a region in a Stub raion.
  */
 using System;
 using System.Collections.Generic;
@@ -13,6 +13,8 @@ namespace CladrBrowser.DbModel
 {
     public class Raion : Kladr<Region, Town>
     {
+        public bool IsRegionsChild { get; private set; }
+
         public Region Region
         {
             get { return Owner; }
@@ -23,9 +25,10 @@ namespace CladrBrowser.DbModel
             get { return Children; }
         }
 
-        public Raion(DataRow src, Region owner, bool needReload = false)
+        public Raion(DataRow src, Region owner, bool isRegionsChild = false)
             : base(src, 2, owner)
         {
+            IsRegionsChild = isRegionsChild;
             // Towns placed directly under the region thus become this stub's towns, with no query
             // of their own.
             Children = IsStub && Region != null ? Region.Objects : new System.Collections.Generic.List<Town>();

@@ -39,7 +39,7 @@ namespace CladrBrowser.DbModel
 
         #endregion
 
-        public Town(DataRow src, int level, IEntity owner, bool? inRaion = null) : base(src, level, owner)
+        public Town(DataRow src, int level, IEntity owner = null, bool? inRaion = null) : base(src, level, owner)
         {
             InRaion = inRaion;
         }
