@@ -4,8 +4,8 @@
  * ItemsLoaderCaller, whose callback EntityToPresenter fills DbItems and sets NoChildren. A pick by
  * Enter or by mouse goes through DbSelectedItem into Value, and Enter then moves keyboard focus to
  * the NextFocusControl target. Handlers share a few flags: _onTextInput links typed input to the
- * next selection change, _mouseClicked tells a click from keyboard movement, and _textContainer is
- * filled by the ExtractTextContainer attached property for MoveFocus.
+ * match search and the next selection change, _mouseClicked tells a click from keyboard movement,
+ * and _textContainer is filled by the ExtractTextContainer attached property for MoveFocus.
  */
 using System;
 using System.Collections.Generic;
@@ -43,6 +43,16 @@ namespace CladrBrowser
                                      new PropertyMetadata(
                                          (o, e) =>
                                          {
+                                             // A new owner reloads the items and asks the
+                                             // presenter for its default value under that owner.
+                                             var ctrl = (LikeInputControl)o;
+                                             var owner = (IEntity)e.NewValue;
+                                             var presenter = ctrl.Presenter;
+                                             if (presenter == null)
+                                                 return;
+
+                                             presenter.ItemsLoaderCaller(owner, ctrl.EntityToPresenter);
+                                             presenter.SetDefaultValueByOwner(owner, entity => ctrl.Value = entity);
                                          }));
 
         public static DependencyProperty ChildProperty =
@@ -89,16 +99,15 @@ namespace CladrBrowser
                 }));
 
         /// <summary>
-        /// The coerce callback casts whatever is assigned to ObjectDataProvider and stores its
-        /// ObjectInstance, so the assigned value must be an ObjectDataProvider whose instance is an
-        /// IEntityPresenter.
+        /// The coerce callback keeps an IEntityPresenter as it is and unwraps an
+        /// ObjectDataProvider to its ObjectInstance.
         /// </summary>
         public static DependencyProperty PresenterProperty =
             DependencyProperty.Register("Presenter", typeof(IEntityPresenter), typeof(LikeInputControl),
                                          new PropertyMetadata(null, (o, e) =>
                                                                         {
                                                                         },
-                                                                        (o, e) => (IEntityPresenter)((ObjectDataProvider)e).ObjectInstance));
+                                                                        (o, e) => e is ObjectDataProvider ? ((ObjectDataProvider)e).ObjectInstance : e));
 
         public static DependencyProperty UseAlternativeLoaderProperty =
             DependencyProperty.Register("UseAlternativeLoader", typeof(bool), typeof(LikeInputControl),
@@ -528,6 +537,11 @@ namespace CladrBrowser
                 tb.Text = string.Format(@"{0}{1}", char.ToUpper(text[0]), text.Length > 1 ? text.Substring(1) : null);
                 tb.CaretIndex = caret;
             }
+
+            // Typed text of MinSearchTextLenght letters or more narrows the list to the matches;
+            // text that a pick or the code writes is not searched.
+            if (_onTextInput && text.Length >= MinSearchTextLenght)
+                Presenter.LikeSearcherCaller(text, Owner, EntityToPresenter);
         }
 
         public void LoadRegions()
