@@ -539,8 +539,10 @@ namespace CladrBrowser
             }
 
             // Typed text of MinSearchTextLenght letters or more narrows the list to the matches;
-            // text that a pick or the code writes is not searched.
-            if (_onTextInput && text.Length >= MinSearchTextLenght)
+            // text written by the code, and a text equal to the shown text of a current item (the
+            // combo box's completion or a pick), start no search.
+            if (_onTextInput && text.Length >= MinSearchTextLenght
+                && (DbItems == null || !DbItems.Exists(item => item.Text == text)))
                 Presenter.LikeSearcherCaller(text, Owner, EntityToPresenter);
         }
 

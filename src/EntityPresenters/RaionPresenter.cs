@@ -43,6 +43,8 @@ namespace CladrBrowser.EntityPresenters
         {
             DbEngine.LoadRaionsAndCities(region);
 
+            if (region == null) { return;}
+
             string n = name.ToLower();
 
             // Only raions owned by this very region are matched, and the name is lowercased before
