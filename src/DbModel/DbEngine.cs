@@ -396,15 +396,25 @@ namespace CladrBrowser.DbModel
 
         /// <summary>
         /// The loader runs on a pool thread, then Dispatcher.Invoke runs the callback on the UI
-        /// thread and blocks the worker until it returns. An exception from the loader surfaces on
-        /// the pool thread, and the callback is not called. Application.Current must exist when the
-        /// loader finishes.
+        /// thread and blocks the worker until it returns. An exception from the loader is shown to
+        /// the user on the UI thread, and the callback then gets an empty list, as for an absent
+        /// table. Application.Current must exist when the loader finishes.
         /// </summary>
         private static void RunWorkerAsync<TSrc, TRes>(Func<TSrc, List<TRes>> loader, TSrc arg, Action<List<TRes>> callback)
         {
             ThreadPool.QueueUserWorkItem(state =>
             {
-                Application.Current.Dispatcher.Invoke(callback, loader(arg));
+                List<TRes> result;
+                try
+                {
+                    result = loader(arg);
+                }
+                catch (Exception e)
+                {
+                    Application.Current.Dispatcher.Invoke(new Action(() => MessageBox.Show(e.Message)));
+                    result = new List<TRes>();
+                }
+                Application.Current.Dispatcher.Invoke(callback, result);
             }); 
         }
 

@@ -22,8 +22,8 @@ namespace CladrBrowser.DbModel
 
         /// <summary>
         /// Every read appends a new row to one shared table and returns it, so each stub gets its
-        /// own row. Lookups of CODE, NAME and INDEX find these columns because DataRow column names
-        /// match regardless of case.
+        /// own row. Lookups of CODE, NAME, SOCR and INDEX find these columns because DataRow column
+        /// names match regardless of case.
         /// </summary>
         public static DataRow Stub
         {
@@ -31,11 +31,11 @@ namespace CladrBrowser.DbModel
             {
                 if (_stub == null)
                 {
-                    var dt = new DataTable{Columns = {{"Code", typeof (string)}, {"Name", typeof (string)}, {"Level", typeof (int)}, {"Index", typeof (string)}}};
+                    var dt = new DataTable{Columns = {{"Code", typeof (string)}, {"Name", typeof (string)}, {"Socr", typeof (string)}, {"Level", typeof (int)}, {"Index", typeof (string)}}};
                     _stub = dt;
-                    return dt.LoadDataRow(new object[] { STUB, "", 0, "" }, true);
+                    return dt.LoadDataRow(new object[] { STUB, "", "", 0, "" }, true);
                 }
-                return _stub.LoadDataRow(new object[] { STUB, "", 0, "" }, true);
+                return _stub.LoadDataRow(new object[] { STUB, "", "", 0, "" }, true);
             }
         }
     }
@@ -94,7 +94,7 @@ namespace CladrBrowser.DbModel
 
         public bool IsEmpty { get { return Src == null; } }
 
-        public bool IsStub { get { return Code.StartsWith(STUB); } }
+        public bool IsStub { get { return !IsEmpty && Code.StartsWith(STUB); } }
 
         public bool ChildrenLoaded { get { return Children != null; } }
 

@@ -24,15 +24,15 @@ namespace CladrBrowser.DbModel
 
         public Region([NotNull] DataRow src) : base(src, 1)
         {
-            Raions = new List<Raion> {new Raion(DbEntity.Stub, this)};
             Objects = new List<Town>();
+            Raions = new List<Raion> {new Raion(DbEntity.Stub, this)};
         }
 
         public Region([NotNull] DataRow src, [NotNull] IEnumerable<DataRow> raions) : base(src, 1)
         {
+            Objects = new List<Town>();
             Raions = raions.Select(r => new Raion(r, this)).ToList();
             Raions.Insert(0, new Raion(DbEntity.Stub, this));
-            Objects = new List<Town>();
         }
 
         public Town AsTown()

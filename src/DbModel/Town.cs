@@ -31,7 +31,7 @@ namespace CladrBrowser.DbModel
             }
         }
 
-        public Raion Raion => (Raion)Owner;
+        public Raion Raion => Owner as Raion;
 
         public List<Street> Streets => Children;
 
@@ -53,7 +53,7 @@ namespace CladrBrowser.DbModel
             // return early.
             if (InRaion == null || (InRaion == true && Raion.IsStub && Raion.Region.Raions.All(r => r.IsStub)))
             {
-                DbEngine.LoadRaionsAndCities(Raion.Region);
+                DbEngine.LoadRaionsAndCities(Region);
                 InRaion = null;
                 LoadRaion();
             }
@@ -77,6 +77,8 @@ namespace CladrBrowser.DbModel
             if (Raion != null && InRaion != null) { return; }
 
             Region reg = Region;
+
+            if (reg == null) { return; }
 
             if (reg.Objects.Count == 0)
             {

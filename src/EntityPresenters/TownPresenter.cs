@@ -162,7 +162,7 @@ namespace CladrBrowser.EntityPresenters
                     Entity.LoadRegion();
                 }
 
-                return $"{Entity.FullName} | {(Entity.Raion != null && !Entity.Raion.IsEmpty && !Entity.Raion.IsStub ? Entity.Raion.FullName + " | " : "")}{Entity.Region.FullName}";
+                return $"{Entity.FullName} | {(Entity.Raion != null && !Entity.Raion.IsEmpty && !Entity.Raion.IsStub ? Entity.Raion.FullName + " | " : "")}{Entity.Region?.FullName}";
             }
         }
 
