@@ -27,7 +27,7 @@ namespace CladrBrowser.EntityPresenters
         {
             DbEngine.LoadRaionsAndCities(region);
 
-            if (region == null) { return;}
+            if (region == null) { callback(new List<Raion>()); return;}
 
             // Puts a Stub raion back at index 0 when it is missing, so the list always starts with
             // the entry that Text shows as the region's own objects.
@@ -43,7 +43,7 @@ namespace CladrBrowser.EntityPresenters
         {
             DbEngine.LoadRaionsAndCities(region);
 
-            if (region == null) { return;}
+            if (region == null) { callback(new List<Raion>()); return;}
 
             string n = name.ToLower();
 
