@@ -131,6 +131,9 @@ namespace CladrBrowser
                                             }
 
                                             var presenter = ctrl.Presenter;
+                                            if (presenter == null)
+                                                return;
+
                                             // The loader is given the owner of the current Value,
                                             // or null when there is no Value, and the callback
                                             // replaces _itemsCache with the returned list.
@@ -642,11 +645,20 @@ namespace CladrBrowser
             _mouseClicked = true;
         }
 
+        /// <summary>
+        /// A click that changed no selection, as on the selected item, leaves no mark for a later
+        /// keyboard move or list refresh.
+        /// </summary>
+        private void ListView_OnMouseUp(object sender, MouseButtonEventArgs e)
+        {
+            _mouseClicked = false;
+        }
+
         private void ListView_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var pListView = (ListView) sender;
         
-            if (_mouseClicked)
+            if (_mouseClicked && pListView.SelectedIndex >= 0)
             {
                 _mouseClicked = false;
                 // A click commits the item and closes the drop-down. SelectedIndex indexes DbItems
