@@ -117,11 +117,13 @@ namespace XmlClassifier {
                 return cachedClassifier;
             }
             if (Source == null) {
-                Source = new XmlDocument();
+                var source = new XmlDocument();
                 // A null resolver keeps the document from fetching external DTDs or entities while
-                // it loads.
-                Source.XmlResolver = null;
-                Source.Load(System.IO.Path.Combine(Path, @"Properties/Classifiers.xml"));
+                // it loads. The field is set only once the file has loaded, so a failed load is
+                // tried again on the next call.
+                source.XmlResolver = null;
+                source.Load(System.IO.Path.Combine(Path, @"Properties/Classifiers.xml"));
+                Source = source;
             }
             var node = Source.SelectNodes("/Classifiers/Classifier").Cast<XmlNode>()
                 .FirstOrDefault(n => n.Attributes != null && n.Attributes["Id"] != null && n.Attributes["Id"].Value == id);

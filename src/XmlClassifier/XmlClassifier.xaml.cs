@@ -65,13 +65,12 @@ namespace CladrBrowser.XmlClassifier
             new PropertyMetadata(null,
                 delegate(DependencyObject o, DependencyPropertyChangedEventArgs e) {
                     // A null Value, or one with null text, clears the combo box text and focuses
-                    // the editable text box. This needs the text box to have been registered
-                    // through GetPart before it runs.
+                    // the editable text box once GetPart has registered it.
                     var val = (ClassifierItem) e.NewValue;
                     var ctrl = (XmlClassifier) o;
                     if (val == null || val.Value == null) {
                         ctrl.ComboBoxCtrl.Text = string.Empty;
-                        ctrl.PART_EditableTextBox.Focus();
+                        if (ctrl.PART_EditableTextBox != null) ctrl.PART_EditableTextBox.Focus();
                     }
                 },
                 delegate(DependencyObject o, object value) {
@@ -360,7 +359,7 @@ namespace CladrBrowser.XmlClassifier
 			// that item's content in the list. A null list, or an element not templated by a
 			// ListViewItem, is ignored.
 			var ctrl = (ListView)a.NewValue;
-			var tp = (ListViewItem)((FrameworkElement)o).TemplatedParent;
+			var tp = ((FrameworkElement)o).TemplatedParent as ListViewItem;
 			if (ctrl == null || tp == null) return;
 			ctrl.SelectedIndex = ctrl.Items.IndexOf(tp.Content);
 		}));
