@@ -220,15 +220,13 @@ namespace CladrBrowser.DbModel
                 using (var cmd = db.CreateCommand())
                 {
                     db.Open();
-                    string cmdSrc = 
+                    cmd.CommandText =
                         "SELECT * FROM [KLADR] WHERE " +
                         "   ([CODE] like ? OR" +
                         "          [CODE] like ?) AND" +
                         "       (NOT ([CODE] like ?) OR" +
                         "        ([SOCR] = 'г')" +
                         "                   )";
-
-                    cmd.CommandText = cmdSrc;
                     var regCode = region.Code.Substring(0, 2);
                     // ODBC parameters are positional ? markers, so these values must be added in
                     // the order the patterns appear; the @ names play no part in matching.

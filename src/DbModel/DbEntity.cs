@@ -31,9 +31,8 @@ namespace CladrBrowser.DbModel
             {
                 if (_stub == null)
                 {
-                    var dt = new DataTable{Columns = {{"Code", typeof (string)}, {"Name", typeof (string)}, {"Socr", typeof (string)}, {"Level", typeof (int)}, {"Index", typeof (string)}}};
-                    _stub = dt;
-                    return dt.LoadDataRow(new object[] { STUB, "", "", 0, "" }, true);
+                    _stub = new DataTable{Columns = {{"Code", typeof (string)}, {"Name", typeof (string)}, {"Socr", typeof (string)}, {"Level", typeof (int)}, {"Index", typeof (string)}}};
+                    return _stub.LoadDataRow(new object[] { STUB, "", "", 0, "" }, true);
                 }
                 return _stub.LoadDataRow(new object[] { STUB, "", "", 0, "" }, true);
             }

@@ -31,7 +31,7 @@ namespace CladrBrowser.DbModel
             IsRegionsChild = isRegionsChild;
             // Towns placed directly under the region thus become this stub's towns, with no query
             // of their own.
-            Children = IsStub && Region != null ? Region.Objects : new System.Collections.Generic.List<Town>();
+            Children = IsStub && Region != null ? Region.Objects : new List<Town>();
         }
 
         public void LoadTowns()

@@ -97,10 +97,8 @@ namespace CladrBrowser.DbModel
 
             string raiCode = Code.Substring(0, 5);
 
-            var raions = reg.Raions;
-
             // Falls back to a Stub raion when no raion shares the five-character prefix.
-            Raion rai = raions.FirstOrDefault(r => r.Code.Length >= 5 && r.Code.Substring(0, 5) == raiCode)
+            Raion rai = reg.Raions.FirstOrDefault(r => r.Code.Length >= 5 && r.Code.Substring(0, 5) == raiCode)
                         ?? new Raion(DbEntity.Stub, Region);
 
             UpdateOwner(rai);

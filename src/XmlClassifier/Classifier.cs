@@ -79,7 +79,7 @@ namespace XmlClassifier {
 			// merge their Item lists in document order, and the whole grouping is passed to each
 			// top-level item.
 			var specificGroup = new Dictionary<string, List<ClassifierItem>>();
-			var specific = source.SelectNodes(String.Format("Specific"));
+			var specific = source.SelectNodes("Specific");
 			if (specific != null) {
 				foreach (XmlNode node in specific) {
 					var items = node.SelectNodes("Item");
@@ -90,7 +90,7 @@ namespace XmlClassifier {
 					specificGroup[nameGroup].AddRange(items.Cast<XmlNode>().Select(item => new ClassifierItem(item)));
 				}
 			}
-			var itemList = source.SelectNodes(String.Format("Item"));
+			var itemList = source.SelectNodes("Item");
 			if (itemList == null) return null;
 
 			var classifier = new Classifier(source.Attributes["Id"].Value);

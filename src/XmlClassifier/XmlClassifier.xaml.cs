@@ -226,7 +226,7 @@ namespace CladrBrowser.XmlClassifier
 				}));
         
         public static object GetGetPart(UIElement element) {
-            return (object)element.GetValue(GetPartProperty);
+            return element.GetValue(GetPartProperty);
         }
 
         public static void SetGetPart(UIElement element, object value) {
