@@ -87,12 +87,12 @@ namespace CladrBrowser
                     // callback stores it in Value; a null Foreign or a missing Presenter leaves
                     // Value as it was.
                     LikeInputControl ctrl = (LikeInputControl)o;
-                    IEntity pk = (IEntity)e.NewValue;
+                    IEntity foreign = (IEntity)e.NewValue;
                     IEntityPresenter presenter = ctrl.Presenter;
-                    if (pk == null || presenter == null)
+                    if (foreign == null || presenter == null)
                         return;
 
-                    presenter.GetValueByForeign(pk, entity =>
+                    presenter.GetValueByForeign(foreign, entity =>
                     {
                         ctrl.Value = entity;
                     });
@@ -518,15 +518,15 @@ namespace CladrBrowser
                 var splitter = text.IndexOf(@".");
                 // splitter is always less than Length, so a trailing period gives an empty
                 // fraction and no change.
-                var fractio = text.Length > splitter ? text.Substring(splitter + 1) : string.Empty;
-                var foundChar = fractio.FirstOrDefault(char.IsLetter);
-                if (fractio.Length > 0 && foundChar != default(char))
+                var fraction = text.Length > splitter ? text.Substring(splitter + 1) : string.Empty;
+                var foundChar = fraction.FirstOrDefault(char.IsLetter);
+                if (fraction.Length > 0 && foundChar != default(char))
                 {
-                    var index = fractio.IndexOf(foundChar);
+                    var index = fraction.IndexOf(foundChar);
                     var caret = tb.CaretIndex;
                     // Example: "ST.main" gives splitter 2, fraction "main" and index 0, so the
                     // result is "st." + "" + "M" + "ain" = "st.Main".
-                    tb.Text = string.Format(@"{0}{1}{2}{3}", text.Substring(0, splitter + 1).ToLower(), fractio.Substring(0, index), char.ToUpper(fractio[index]), fractio.Length > index ? fractio.Substring(index + 1) : null);
+                    tb.Text = string.Format(@"{0}{1}{2}{3}", text.Substring(0, splitter + 1).ToLower(), fraction.Substring(0, index), char.ToUpper(fraction[index]), fraction.Length > index ? fraction.Substring(index + 1) : null);
                     // Assigning Text resets the caret, so the earlier position is restored.
                     tb.CaretIndex = caret;
                 }

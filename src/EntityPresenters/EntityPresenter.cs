@@ -150,7 +150,7 @@ namespace CladrBrowser.EntityPresenters
         {
             // Wraps the callback so the typed result reaches the caller as a List<IEntity>; the
             // owner cast throws if the owner is of another type.
-            LikeSearcher(name, (TOwn)owner, cb => callback(cb.OfType<IEntity>().ToList()));
+            LikeSearcher(name, (TOwn)owner, list => callback(list.OfType<IEntity>().ToList()));
         }
 
         public virtual void Invalidate()
@@ -168,9 +168,9 @@ namespace CladrBrowser.EntityPresenters
             {
                 AltItemsLoader(
                     (TOwn)owner,
-                    cb =>
+                    list =>
                     {
-                        callback(cb.OfType<IEntity>().ToList());
+                        callback(list.OfType<IEntity>().ToList());
                         OnWork = false;
                     });
             }
@@ -178,9 +178,9 @@ namespace CladrBrowser.EntityPresenters
             {
                 ItemsLoader(
                     (TOwn)owner,
-                    cb =>
+                    list =>
                     {
-                        callback(cb.OfType<IEntity>().ToList());
+                        callback(list.OfType<IEntity>().ToList());
                         OnWork = false;
                     });
             }
